@@ -44,13 +44,6 @@ namespace Subassembly
                         bNeedRebuildProxyDll = true; 
                     } 
                 } 
-                else 
-                { 
-                    // With the library present but no template, nothing is loaded, so the method
-                    // fields and the proxy instance stay null and every forwarding call below
-                    // fails when invoked.
-                    return;  
-                } 
             } 
             if (bNeedRebuildProxyDll) 
             { 
