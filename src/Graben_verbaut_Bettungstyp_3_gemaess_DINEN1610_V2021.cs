@@ -82,12 +82,13 @@ namespace Subassembly
                 _GetLogicalNamesMethod = TheProxyClass.GetMethod("GetLogicalNames");
                 _GetInputParametersMethod = TheProxyClass.GetMethod("GetInputParameters");
                 _GetOutputParametersMethod = TheProxyClass.GetMethod("GetOutputParameters");
-                // Any failure while loading or reflecting is caught here, leaving whichever fields
-                // were already set and the rest null.
+                // Any failure while loading, reflecting or creating the instance is rethrown, so it
+                // surfaces with its cause as a type initializer failure of this class.
                 _subassemblyProxy = Activator.CreateInstance(TheProxyClass);  
             }
             catch (Exception)
             { 
+                throw; 
             } 
         } 
 

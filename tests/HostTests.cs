@@ -71,12 +71,16 @@ public class HostTests : IDisposable
     }
 
     [Fact]
-    public void NoLibraryAndNoTemplateFailsTheTypeInitializer()
+    public void NoLibraryAndNoTemplateOrABrokenLibraryFailsTheTypeInitializerWithItsCause()
     {
         File.Delete(tpl);
         Assert.NotEqual(0, Run(out string output));
         Assert.Contains("TypeInitializationException", output);
         Assert.Contains("FileNotFoundException", output);
+        File.WriteAllText(proxy, "not a library");
+        Assert.NotEqual(0, Run(out output));
+        Assert.Contains("TypeInitializationException", output);
+        Assert.Contains("BadImageFormatException", output);
     }
 
     [Fact]
