@@ -55,9 +55,9 @@ namespace Subassembly
                 srcCode = srcCode.Replace("%Version_Proxy%", "13.2.1758.0"); 
 
                 string winformsDll = "System.Windows.Forms.dll"; 
-                string runtimeBindler = "Microsoft.CSharp.dll"; 
+                string runtimeBinder = "Microsoft.CSharp.dll"; 
                 string sysDll = "System.dll";
-                string[] referenceAssemblies = { winformsDll, runtimeBindler, sysDll }; 
+                string[] referenceAssemblies = { winformsDll, runtimeBinder, sysDll }; 
 
                 // The old file is removed before compiling so the compiler writes a fresh output.
                 // If the library is loaded in this process, deletion fails.
