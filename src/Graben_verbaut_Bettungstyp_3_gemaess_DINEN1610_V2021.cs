@@ -98,9 +98,9 @@ namespace Subassembly
             // being kept only in memory.
             CompilerParameters compilerParameters = new CompilerParameters(assembliesReferenced, outputDLLPath, true); 
             compilerParameters.GenerateExecutable = false; 
-            using (CSharpCodeProvider objCSharpCodePrivoder = new CSharpCodeProvider()) 
+            using (CSharpCodeProvider objCSharpCodeProvider = new CSharpCodeProvider()) 
             { 
-                CompilerResults cr = objCSharpCodePrivoder.CompileAssemblyFromSource(compilerParameters, sourceCodes); 
+                CompilerResults cr = objCSharpCodeProvider.CompileAssemblyFromSource(compilerParameters, sourceCodes); 
 
                 if (cr.Errors.HasErrors) 
                 { 
