@@ -94,7 +94,8 @@ namespace Subassembly
 
         static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath) 
         { 
-            // The third argument requests that the output be written to outputDLLPath instead of
+            // The third argument turns on debug information. GenerateInMemory stays false, so the
+            // output is written to outputDLLPath instead of
             // being kept only in memory.
             CompilerParameters compilerParameters = new CompilerParameters(assembliesReferenced, outputDLLPath, true); 
             compilerParameters.GenerateExecutable = false; 
